@@ -159,8 +159,8 @@ namespace SVM
 			for(int i=0;i < prob.Count;i++) {
 				for (int j=0;j < prob.X[i].Length;j++) {
 					// Node indexes are 1-based, hence Index - 1.
-					minValues[j] = Math.Min(minValues[prob.X[i][j].Index - 1], prob.X[i][j].Value);
-					maxValues[j] = Math.Max(maxValues[prob.X[i][j].Index - 1], prob.X[i][j].Value);
+					minValues[prob.X[i][j].Index - 1] = Math.Min(minValues[prob.X[i][j].Index - 1], prob.X[i][j].Value);
+					maxValues[prob.X[i][j].Index - 1] = Math.Max(maxValues[prob.X[i][j].Index - 1], prob.X[i][j].Value);
 				}
 			}
 			
@@ -176,7 +176,7 @@ namespace SVM
 			for (int i = 0;i < scaled.Count; i++) {
 				scaled.X[i] = new Node[prob.X[i].Length];
 				for (int j = 0; j < scaled.X[i].Length; j++)
-					scaled.X[i][j] = new Node(prob.X[i][j].Index, range.Transform(prob.X[i][j].Value, j));
+					scaled.X[i][j] = new Node(prob.X[i][j].Index, range.Transform(prob.X[i][j].Value, prob.X[i][j].Index - 1));
 				scaled.Y[i] = prob.Y[i];
 			}
 
