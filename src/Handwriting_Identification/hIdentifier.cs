@@ -29,6 +29,10 @@ namespace Handwriting_Identification
 
 		private char[] fullStringArray; //original Collection Text, but split into individual chars
 
+		static void Main(string[] args) { //args: collection text, user number, CSV path
+			Application.Run(new hIdentifier(args[0], int.Parse(args[1]), new FileStream(args[2], FileMode.Create)));
+		}
+
 		public hIdentifier(string collectText, int user, FileStream fs) { //constructor
 			Control.CheckForIllegalCrossThreadCalls = false;
 			
@@ -62,6 +66,7 @@ namespace Handwriting_Identification
 
 			// Form
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
+			this.AutoScale = false; // the layout is in pixels: the 40-px cells must not grow with the font
 			this.ClientSize = new System.Drawing.Size(1017, 344);
 			this.Controls.AddRange(new System.Windows.Forms.Control[] {
 								  m_pnlInput, m_textStrokes, m_btnOutput});
@@ -376,6 +381,13 @@ namespace Handwriting_Identification
 			// Indexes 0-3 follow the order set in DesiredPacketDescription, and they hold the
 			// first packet of each batch.
 			totalTime = e.PacketData[3]; //this indicates how long the stroke has taken, I didn't use it and used stroke class data instead
+		}
+
+		private void handleStroke(object sender, InkCollectorStrokeEventArgs e) { //finishes the stroke when the pen comes up
+			Point[] beziers = e.Stroke.BezierPoints;
+			m_inkOverlay.Renderer.InkSpaceToPixel(pnlInputGfx, ref beziers);
+			curStroke.finalize(new ArrayList(beziers), totalTime);
+			strokes.Add(curStroke);
 		}
 
 		private void initCSV() { //this function and onward are used for outputting data correctly in .CSV file

@@ -1,0 +1,96 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Handwriting_Identification;
+using Xunit;
+
+// The forms need a display: run under xvfb-run where there is no screen.
+public class HandwritingTests
+{
+	internal static T Field<T>(object form, string name)
+	{
+		return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+	}
+
+	// Drags the left button through the points, as the mouse does on the panel.
+	internal static void Drag(Control control, params int[] xy)
+	{
+		for (int i = 0; i < xy.Length; i += 2)
+		{
+			string name = i == 0 ? "OnMouseDown" : "OnMouseMove";
+			typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, xy[i], xy[i + 1], 0) });
+		}
+		typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance)
+			.Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, xy[xy.Length - 2], xy[xy.Length - 1], 0) });
+	}
+
+	[Fact]
+	public void CollectsLettersIntoTheCsv()
+	{
+		string csv = Path.GetTempFileName();
+		hIdentifier form = new hIdentifier("the quick brown fox jumps over", 3, new FileStream(csv, FileMode.Create));
+		form.Show();
+		Panel panel = Field<Panel>(form, "m_pnlInput");
+		Button next = Field<Button>(form, "m_btnOutput");
+		TextBox text = Field<TextBox>(form, "m_textStrokes");
+		Drag(panel, 20, 10, 20, 40, 20, 70);
+		Drag(panel, 8, 20, 32, 20);
+		Drag(panel, 45, 10, 60, 70);
+		next.PerformClick();
+		Assert.StartsWith("Character: (p) s ( ) | (0 strokes)", text.Text);
+		Assert.Equal(25, text.Lines.Count(l => l.StartsWith("Character:")));
+		Assert.Contains("Character: ( ) t (h) | (2 strokes)", text.Text);
+		Drag(panel, 50, 20, 70, 60);
+		next.PerformClick();
+		Assert.StartsWith("Character: (e) r ( ) | (0 strokes)", text.Text);
+		next.PerformClick();
+		Assert.Equal(30, text.Lines.Count(l => l.StartsWith("Character:")));
+		form.Close();
+
+		string[][] rows = File.ReadAllLines(csv).Select(l => l.Split(',')).ToArray();
+		Assert.Equal(31, rows.Length);
+		Assert.All(rows, r => Assert.Equal(248, r.Length));
+		Assert.Equal(new[] { " ", "t", "h", "8", "10", "32", "70", "2" }, rows[1].Take(8));
+		Assert.Equal(new[] { " ", "o", "v", "10", "20", "30", "60", "1" }, rows[27].Take(8));
+		Assert.All(rows.Skip(1), r => Assert.Equal("3", r[247]));
+	}
+
+	[Fact]
+	public void StrokeShiftsIntoItsCellAndSumsItsPressures()
+	{
+		hIdentifier.stroke s = new hIdentifier.stroke();
+		s.addPacket(85, 20, 2);
+		s.addPacket(110, 67, 4);
+		s.finalize(new ArrayList(), 50);
+		// The centre x 97 lies in cell 2, which starts at 80.
+		Assert.Equal(2, s.cell);
+		Assert.Equal(new[] { 5, 20, 30, 67 }, s.boundries);
+		Assert.Equal(new[] { 20, 63 }, Enumerable.Range(0, 200).Where(i => s.grid[i]));
+		// first, last, min, max, average, sum, population deviation
+		Assert.Equal(new double[] { 2, 4, 2, 4, 3, 6, 1 }, s.pressureStats);
+	}
+
+	[Fact]
+	public void LetterCombinesItsStrokes()
+	{
+		hIdentifier.stroke a = new hIdentifier.stroke(), b = new hIdentifier.stroke();
+		a.addPacket(5, 10, 1);
+		a.addPacket(20, 30, 1);
+		b.addPacket(15, 25, 4);
+		b.addPacket(30, 70, 4);
+		a.finalize(new ArrayList(), 30);
+		b.finalize(new ArrayList(), 20);
+		hIdentifier.letter l = new hIdentifier.letter('a', 'b', 'c');
+		l.addStroke(a);
+		l.addStroke(b);
+		Assert.Equal(new[] { 5, 10, 30, 70 }, l.boundries);
+		Assert.Equal(new[] { 25, 60 }, l.size);
+		Assert.Equal(2, l.numStrokes);
+		Assert.Equal(50, l.duration);
+		Assert.Equal(new double[] { 1, 4, 2.5, 10, 1.5 }, l.pressureStats);
+	}
+}
