@@ -93,4 +93,34 @@ public class HandwritingTests
 		Assert.Equal(50, l.duration);
 		Assert.Equal(new double[] { 1, 4, 2.5, 10, 1.5 }, l.pressureStats);
 	}
+
+	[Fact]
+	public void TestFormShowsPacketsAndRecognizesInk()
+	{
+		Form form = (Form)Activator.CreateInstance(Type.GetType("Handwriting_Identification.Program+Form1, InkTest"));
+		form.Show();
+		Panel panel = Field<Panel>(form, "m_pnlInput");
+		Button recognize = Field<Button>(form, "m_btnReco");
+		string supported = Field<Label>(form, "m_labelSupported").Text;
+		Assert.All(new[] { " X,", " Y,", " NormalPressure,", " TimerTick," }, name => Assert.Contains(name, supported));
+		Assert.DoesNotContain("XTiltOrientation", supported);
+		recognize.PerformClick();
+		Assert.Equal("", Field<Label>(form, "m_labelReco").Text);
+
+		// H and I in block capitals
+		Drag(panel, 60, 40, 60, 100, 60, 160);
+		Drag(panel, 130, 40, 130, 100, 130, 160);
+		Drag(panel, 60, 100, 95, 100, 130, 100);
+		Drag(panel, 180, 40, 210, 40, 240, 40);
+		Drag(panel, 210, 40, 210, 100, 210, 160);
+		Drag(panel, 180, 160, 240, 160);
+		// The latest packet: x and y in ink space (2540 to the inch), pressure, tick.
+		int[] packet = Field<Label>(form, "m_labelProperites").Text.Split(new[] { ", " }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray();
+		float dpi = panel.CreateGraphics().DpiX;
+		Assert.Equal(4, packet.Length);
+		Assert.Equal(new[] { 240, 160, 255 }, new[] { (int)Math.Round(packet[0] * dpi / 2540), (int)Math.Round(packet[1] * dpi / 2540), packet[2] });
+		recognize.PerformClick();
+		Assert.Equal("HI", Field<Label>(form, "m_labelReco").Text);
+		form.Close();
+	}
 }

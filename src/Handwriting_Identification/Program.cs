@@ -141,6 +141,12 @@ namespace Handwriting_Identification
 				m_inkOverlay.Enabled = true;
 			}
 
+			private void BtnRecoClick(object sender, System.EventArgs e)
+			{
+				// Interpret the collected ink; its Strokes give their recognized text.
+				m_labelReco.Text = m_inkOverlay.Ink.Strokes.ToString();
+			}
+
 			private void handleNewPackets(object sender, InkCollectorNewPacketsEventArgs e)
 			{
 				string text = "";

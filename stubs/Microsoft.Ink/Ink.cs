@@ -1,10 +1,15 @@
 // Stand-in for the Tablet PC Ink API (Microsoft.Ink): a tablet is a device, so here the mouse
 // is the pen. It holds only the members that the programs call. A mouse has no pressure sensor:
-// NormalPressure is one full value (255) while the button is down.
+// NormalPressure is one full value (255) while the button is down. Strokes.ToString() recognizes
+// the ink with Debian's tesseract-ocr.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace Microsoft.Ink
@@ -56,6 +61,32 @@ namespace Microsoft.Ink
 	}
 
 	public class Strokes : List<Stroke> {
+		// The recognized text: the strokes drawn black on white and read as one line by
+		// Debian's tesseract-ocr.
+		public override string ToString() {
+			if(Count == 0) return "";
+			List<Point[]> lines = ConvertAll(s => s.Points.Select(p => new Point(p.X * 96 / 2540, p.Y * 96 / 2540)).ToArray());
+			int left = lines.Min(l => l.Min(p => p.X)) - 40, top = lines.Min(l => l.Min(p => p.Y)) - 40;
+			string image = Path.GetTempFileName() + ".png";
+			using(Bitmap bitmap = new Bitmap(lines.Max(l => l.Max(p => p.X)) - left + 40, lines.Max(l => l.Max(p => p.Y)) - top + 40))
+			using(Graphics g = Graphics.FromImage(bitmap))
+			using(Pen pen = new Pen(Color.Black, Math.Max(3, (bitmap.Height - 80) / 8)) { StartCap = LineCap.Round, EndCap = LineCap.Round, LineJoin = LineJoin.Round }) {
+				g.Clear(Color.White);
+				g.TranslateTransform(-left, -top);
+				foreach(Point[] line in lines) {
+					if(line.Length > 1) g.DrawLines(pen, line);
+					else g.FillEllipse(Brushes.Black, line[0].X - pen.Width / 2, line[0].Y - pen.Width / 2, pen.Width, pen.Width);
+				}
+				bitmap.Save(image, ImageFormat.Png);
+			}
+			ProcessStartInfo start = new ProcessStartInfo("tesseract", "\"" + image + "\" stdout --psm 7") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+			using(Process tesseract = Process.Start(start)) {
+				string text = tesseract.StandardOutput.ReadToEnd();
+				tesseract.WaitForExit();
+				File.Delete(image);
+				return text.Trim();
+			}
+		}
 	}
 
 	public class Ink {
