@@ -67,7 +67,7 @@ namespace Microsoft.Ink
 			if(Count == 0) return "";
 			List<Point[]> lines = ConvertAll(s => s.Points.Select(p => new Point(p.X * 96 / 2540, p.Y * 96 / 2540)).ToArray());
 			int left = lines.Min(l => l.Min(p => p.X)) - 40, top = lines.Min(l => l.Min(p => p.Y)) - 40;
-			string image = Path.GetTempFileName() + ".png";
+			string image = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
 			using(Bitmap bitmap = new Bitmap(lines.Max(l => l.Max(p => p.X)) - left + 40, lines.Max(l => l.Max(p => p.Y)) - top + 40))
 			using(Graphics g = Graphics.FromImage(bitmap))
 			using(Pen pen = new Pen(Color.Black, Math.Max(3, (bitmap.Height - 80) / 8)) { StartCap = LineCap.Round, EndCap = LineCap.Round, LineJoin = LineJoin.Round }) {
