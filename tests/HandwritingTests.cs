@@ -10,22 +10,23 @@ using Xunit;
 // The forms need a display: run under xvfb-run where there is no screen.
 public class HandwritingTests
 {
-	internal static T Field<T>(object form, string name)
+	static T Field<T>(object form, string name)
 	{
 		return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
 	}
 
+	static void Raise(Control control, string name, int x, int y)
+	{
+		typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance)
+			.Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+	}
+
 	// Drags the left button through the points, as the mouse does on the panel.
-	internal static void Drag(Control control, params int[] xy)
+	static void Drag(Control control, params int[] xy)
 	{
 		for (int i = 0; i < xy.Length; i += 2)
-		{
-			string name = i == 0 ? "OnMouseDown" : "OnMouseMove";
-			typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance)
-				.Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, xy[i], xy[i + 1], 0) });
-		}
-		typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance)
-			.Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, xy[xy.Length - 2], xy[xy.Length - 1], 0) });
+			Raise(control, i == 0 ? "OnMouseDown" : "OnMouseMove", xy[i], xy[i + 1]);
+		Raise(control, "OnMouseUp", xy[xy.Length - 2], xy[xy.Length - 1]);
 	}
 
 	[Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace SVM
 {
@@ -18,7 +19,7 @@ namespace SVM
 		internal double[] ProbA, ProbB;
 		internal int[] NumberOfSVPerClass;
 		internal Node[][] SupportVectors;
-		internal double[][] Coefficients; // [NumberOfClasses-1][support vector]
+		internal double[][] Coefficients; // [support vector][classifier]
 
 		private static double[] ToDoubles(string[] parts) {
 			return Array.ConvertAll(parts, Problem.ToDouble);
@@ -30,8 +31,7 @@ namespace SVM
 			int i = 0;
 			for(;lines[i].Trim() != "SV";i++) {
 				string[] parts = lines[i].Split(new char[] {' '}, StringSplitOptions.RemoveEmptyEntries);
-				string[] values = new string[parts.Length - 1];
-				Array.Copy(parts, 1, values, 0, values.Length);
+				string[] values = parts.Skip(1).ToArray();
 				switch(parts[0]) {
 					case "svm_type":
 						model.SvmType = (SvmType)Enum.Parse(typeof(SvmType), values[0], true);
@@ -54,23 +54,15 @@ namespace SVM
 			// Each row: one coefficient a classifier, then the vector's index:value pairs.
 			int count = model.NumberOfClasses - 1;
 			List<Node[]> vectors = new List<Node[]>();
-			List<double[]> rows = new List<double[]>();
+			List<double[]> coefficients = new List<double[]>();
 			for(i++;i < lines.Length;i++) {
 				string[] parts = lines[i].Split(new char[] {' '}, StringSplitOptions.RemoveEmptyEntries);
 				if(parts.Length == 0) continue;
-				double[] row = new double[count];
-				for(int k=0;k < count;k++)
-					row[k] = Problem.ToDouble(parts[k]);
-				rows.Add(row);
+				coefficients.Add(ToDoubles(parts.Take(count).ToArray()));
 				vectors.Add(Problem.ReadNodes(parts, count));
 			}
 			model.SupportVectors = vectors.ToArray();
-			model.Coefficients = new double[count][];
-			for(int k=0;k < count;k++) {
-				model.Coefficients[k] = new double[rows.Count];
-				for(int v=0;v < rows.Count;v++)
-					model.Coefficients[k][v] = rows[v][k];
-			}
+			model.Coefficients = coefficients.ToArray();
 			return model;
 		}
 	}

@@ -62,7 +62,7 @@ namespace SVM
 			if(model.SvmType == SvmType.ONE_CLASS || model.SvmType == SvmType.EPSILON_SVR || model.SvmType == SvmType.NU_SVR) {
 				double sum = -model.Rho[0];
 				for(int i=0;i < sv.Length;i++)
-					sum += model.Coefficients[0][i] * kvalue[i];
+					sum += model.Coefficients[i][0] * kvalue[i];
 				decValues[0] = sum;
 				if(model.SvmType == SvmType.ONE_CLASS)
 					return sum > 0 ? 1 : -1;
@@ -73,24 +73,20 @@ namespace SVM
 			int[] start = new int[nr_class];
 			for(int i=1;i < nr_class;i++)
 				start[i] = start[i-1] + model.NumberOfSVPerClass[i-1];
-			int[] vote = new int[nr_class];
+			double[] vote = new double[nr_class];
 			int p = 0;
 			for(int i=0;i < nr_class;i++) {
 				for(int j=i+1;j < nr_class;j++) {
 					double sum = -model.Rho[p];
 					for(int k=0;k < model.NumberOfSVPerClass[i];k++)
-						sum += model.Coefficients[j-1][start[i]+k] * kvalue[start[i]+k];
+						sum += model.Coefficients[start[i]+k][j-1] * kvalue[start[i]+k];
 					for(int k=0;k < model.NumberOfSVPerClass[j];k++)
-						sum += model.Coefficients[i][start[j]+k] * kvalue[start[j]+k];
+						sum += model.Coefficients[start[j]+k][i] * kvalue[start[j]+k];
 					decValues[p++] = sum;
 					vote[sum > 0 ? i : j]++;
 				}
 			}
 			return model.Labels[argmax(vote)];
-		}
-
-		private static int argmax(int[] values) {
-			return argmax(Array.ConvertAll(values, v => (double)v));
 		}
 
 		private static int argmax(double[] values) {
