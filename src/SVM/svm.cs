@@ -124,7 +124,7 @@ namespace SVM
 				}
 			}
 
-			if (i >= args.Length) 
+			if (i + 2 >= args.Length) 
 				throw new ArgumentException("No input, model and output files provided");
 
 			// This expects the test file, model file and output file in that order.
