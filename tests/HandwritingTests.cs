@@ -3,8 +3,10 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Handwriting_Identification;
+using Microsoft.Ink;
 using Xunit;
 
 // The forms need a display: run under xvfb-run where there is no screen.
@@ -41,11 +43,19 @@ public class HandwritingTests
 		Drag(panel, 20, 10, 20, 40, 20, 70);
 		Drag(panel, 8, 20, 32, 20);
 		Drag(panel, 45, 10, 60, 70);
+		// A tablet may send two packets (x, y, pressure, tick each) in one event: both count.
+		int ink = (int)Math.Round(130 * 2540 / panel.CreateGraphics().DpiX);
+		Raise(panel, "OnMouseDown", 130, 20);
+		form.GetType().GetMethod("handleNewPackets", BindingFlags.NonPublic | BindingFlags.Instance)
+			.Invoke(form, new object[] { null, new InkCollectorNewPacketsEventArgs { PacketData = new[] { ink, ink, 100, 5, ink, ink, 200, 9 } } });
+		Raise(panel, "OnMouseUp", 130, 20);
 		next.PerformClick();
 		Assert.StartsWith("Character: (p) s ( ) | (0 strokes)", text.Text);
 		Assert.Equal(25, text.Lines.Count(l => l.StartsWith("Character:")));
 		Assert.Contains("Character: ( ) t (h) | (2 strokes)", text.Text);
 		Drag(panel, 50, 20, 70, 60);
+		// The last group has 5 letters: a stroke in a blank cell after them belongs to none.
+		Drag(panel, 300, 20, 300, 60);
 		next.PerformClick();
 		Assert.StartsWith("Character: (e) r ( ) | (0 strokes)", text.Text);
 		next.PerformClick();
@@ -57,7 +67,29 @@ public class HandwritingTests
 		Assert.All(rows, r => Assert.Equal(248, r.Length));
 		Assert.Equal(new[] { " ", "t", "h", "8", "10", "32", "70", "2" }, rows[1].Take(8));
 		Assert.Equal(new[] { " ", "o", "v", "10", "20", "30", "60", "1" }, rows[27].Take(8));
+		Assert.Equal(new[] { "100", "255", "185", "555" }, rows[4].Skip(11).Take(4));
 		Assert.All(rows.Skip(1), r => Assert.Equal("3", r[247]));
+	}
+
+	[Fact]
+	public void QuotesCsvCharactersAndStopsAfterTheLastLetter()
+	{
+		string csv = Path.GetTempFileName();
+		hIdentifier form = new hIdentifier("he said \"hi, you\" to them", 3, new FileStream(csv, FileMode.Create));
+		form.Show();
+		Button next = Field<Button>(form, "m_btnOutput");
+		next.PerformClick();
+		// 25 letters fill one group, so the next Next finds none and leaves the ink alone.
+		Drag(Field<Panel>(form, "m_pnlInput"), 20, 10, 20, 60);
+		next.PerformClick();
+		Assert.Single(Field<InkOverlay>(form, "m_inkOverlay").Ink.Strokes);
+		form.Close();
+
+		string[] rows = File.ReadAllLines(csv);
+		Assert.Equal(26, rows.Length);
+		Assert.StartsWith(" ,\"\"\"\",h,", rows[9]);
+		Assert.StartsWith("i,\",\", ,", rows[12]);
+		Assert.All(rows, r => Assert.Equal(248, Regex.Replace(r, "\"(\"\"|[^\"])*\"", "q").Split(',').Length));
 	}
 
 	[Fact]
@@ -115,6 +147,7 @@ public class HandwritingTests
 		Drag(panel, 180, 40, 210, 40, 240, 40);
 		Drag(panel, 210, 40, 210, 100, 210, 160);
 		Drag(panel, 180, 160, 240, 160);
+		Application.DoEvents(); // the label is written on the UI thread
 		// The latest packet: x and y in ink space (2540 to the inch), pressure, tick.
 		int[] packet = Field<Label>(form, "m_labelProperites").Text.Split(new[] { ", " }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray();
 		float dpi = panel.CreateGraphics().DpiX;

@@ -32,9 +32,6 @@ namespace Handwriting_Identification
 
 			public Form1()
 			{
-				// NewPackets is raised off the UI thread, and handleNewPackets writes a label
-				// directly; this setting turns off the check that would otherwise throw there.
-				Control.CheckForIllegalCrossThreadCalls = false;
 				this.SuspendLayout();
 
 				m_pnlInput = new System.Windows.Forms.Panel();
@@ -157,8 +154,9 @@ namespace Handwriting_Identification
 				{
 					text += (e.PacketData[i].ToString()+", ");
 				} 
+				// NewPackets is raised off the UI thread, so the label is written on the UI thread.
 				// Each event replaces the label, so only the latest batch is shown.
-				m_labelProperites.Text = text;
+				BeginInvoke(new MethodInvoker(delegate { m_labelProperites.Text = text; }));
 			}
 		}
 	}

@@ -363,6 +363,7 @@ namespace Handwriting_Identification
 				}
 				ing.DrawLine(Pens.White,(i+1)*segment,0,(i+1)*segment,height);
 			}
+			drawFont.Dispose();
 		}
 
 
@@ -373,14 +374,16 @@ namespace Handwriting_Identification
 			totalTime = 0;
 		}
 		private void handleNewPackets(object sender, InkCollectorNewPacketsEventArgs e) { //add the packets to the current stroke
-			Point point = new Point(e.PacketData[0], e.PacketData[1]);
-			// Packets arrive in ink space. Converting to panel pixels makes them comparable with
-			// the 40-px cells and the 1000x80 bounds.
-			m_inkOverlay.Renderer.InkSpaceToPixel(pnlInputGfx, ref point);
-			curStroke.addPacket(point.X, point.Y, e.PacketData[2]);
-			// Indexes 0-3 follow the order set in DesiredPacketDescription, and they hold the
-			// first packet of each batch.
-			totalTime = e.PacketData[3]; //this indicates how long the stroke has taken, I didn't use it and used stroke class data instead
+			// One event may carry several packets, each 4 values in the order set in
+			// DesiredPacketDescription.
+			for(int i=0;i+3 < e.PacketData.Length;i+=4) {
+				Point point = new Point(e.PacketData[i], e.PacketData[i+1]);
+				// Packets arrive in ink space. Converting to panel pixels makes them comparable with
+				// the 40-px cells and the 1000x80 bounds.
+				m_inkOverlay.Renderer.InkSpaceToPixel(pnlInputGfx, ref point);
+				curStroke.addPacket(point.X, point.Y, e.PacketData[i+2]);
+				totalTime = e.PacketData[i+3]; //this indicates how long the stroke has taken, I didn't use it and used stroke class data instead
+			}
 		}
 
 		private void handleStroke(object sender, InkCollectorStrokeEventArgs e) { //finishes the stroke when the pen comes up
@@ -409,7 +412,12 @@ namespace Handwriting_Identification
 		private void outputCSV(letter[] letters) { //outputs letter data in .csv format to be added to rest of data
 			foreach(letter l in letters) { 
 				for(int i=0;i < 3;i++) {
-					sw.Write(l.letters[i].ToString()+",");
+					// A character that would break the columns is quoted, with its quotes doubled.
+					string c = l.letters[i].ToString();
+					if(c.IndexOfAny(new char[] {',', '"', '\r', '\n'}) >= 0) {
+						c = "\"" + c.Replace("\"", "\"\"") + "\"";
+					}
+					sw.Write(c+",");
 				} //output preceding, current, and following characters
 				for(int i=0;i < 4;i++) {
 					sw.Write(l.boundries[i].ToString()+",");
@@ -449,7 +457,7 @@ namespace Handwriting_Identification
 		}
 
 		private void process(object sender, EventArgs e) { //layer to combine strokes into letters, grab letter data as well
-			if(curIndex < fullString.Length) {
+			if(curIndex < fullString.Length-1) { //the trailing padding space is no letter
 				int spanSize = 25;
 				// This counts the letters left, excluding the trailing space. For "abc" the padded
 				// length is 5, and 5-1-1 = 3 letters.
@@ -464,9 +472,11 @@ namespace Handwriting_Identification
 				//combine strokes into letters
 				stroke[] strokesArray = (stroke[])strokes.ToArray(typeof(stroke));
 				foreach(stroke s in strokesArray) {
-					// s.cell is the index into this group, so a stroke's centre must fall in one
-					// of the first spanSize cells.
-					letters[s.cell].addStroke(s);
+					// s.cell is the index into this group. A stroke whose centre falls in a blank
+					// cell after a short group belongs to no letter.
+					if(s.cell < spanSize) {
+						letters[s.cell].addStroke(s);
+					}
 				}
 				//text representation of output
 				foreach(letter l in letters) {
