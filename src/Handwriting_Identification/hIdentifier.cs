@@ -208,14 +208,14 @@ namespace Handwriting_Identification
 						min = pressure;
 					}
 				}
-				double average = (double)pressureSum / (double)pressuresArray.Length;
+				double average = (double)pressureSum / pressuresArray.Length;
 				double stddev = 0;
 				foreach(int pressure in pressuresArray) {
 					stddev += Math.Pow((average - pressure),2);
 				}
 				// This is the population standard deviation (divides by n). For pressures 2 and 4:
 				// avg 3, squares sum 2, sqrt(2/2) = 1.
-				double stddevr = Math.Sqrt(1.0/(double)pressuresArray.Length * (double)stddev);
+				double stddevr = Math.Sqrt(1.0/pressuresArray.Length * stddev);
 
 				pressureStats[0] = pressuresArray[0];	//beginning
 				pressureStats[1] = pressuresArray[pressuresArray.Length-1]; // end
@@ -323,12 +323,12 @@ namespace Handwriting_Identification
 					}
 					pressureSum += pressure;
 				}
-				double average = (double)pressureSum / (double)pressuresArray.Length;
+				double average = (double)pressureSum / pressuresArray.Length;
 				double stddev = 0;
 				foreach(int pressure in pressuresArray) {
 					stddev += Math.Pow((average - pressure),2);
 				}
-				double stddevr = Math.Sqrt(1.0/(double)pressuresArray.Length * (double)stddev);
+				double stddevr = Math.Sqrt(1.0/pressuresArray.Length * stddev);
 
 				pressureStats[0] = min;
 				pressureStats[1] = max;

@@ -87,7 +87,7 @@ namespace SVM
 				}
 				
 				output.Close();
-				return (double)correct / (double)total;
+				return (double)correct / total;
 			}
 
 		private static void exit_with_help() {
