@@ -83,8 +83,7 @@ namespace Handwriting_Identification
 
 			// Set the integration mode
 
-			Tablets allTablets = new Tablets();
-			Tablet tablet = allTablets.DefaultTablet;
+			Tablet tablet = new Tablets().DefaultTablet;
 			m_inkOverlay.SetSingleTabletIntegratedMode(tablet);
 			//set desired packet descriptions
 			Guid[] packetDesc = new Guid[4];
@@ -234,8 +233,7 @@ namespace Handwriting_Identification
 				calcStats();
 			}
 			public string ToString() { //returns text representation of stroke and its stats
-				string ret="";
-				ret = "Stroke: ("+boundries[0]+", "+boundries[1]+"), ("+boundries[2]+", "+boundries[3]+")"+" of cell "+cell+Environment.NewLine;
+				string ret = "Stroke: ("+boundries[0]+", "+boundries[1]+"), ("+boundries[2]+", "+boundries[3]+")"+" of cell "+cell+Environment.NewLine;
 				ret = ret + "     Pressure Statistics: " + pressureStats[2] + "(min) " + pressureStats[3] + "(max) " + pressureStats[4] + "(avg) " + pressureStats[5] + "(sum) " + pressureStats[6] + "(stddev)" + Environment.NewLine;
 				return ret;
 			}
@@ -338,8 +336,7 @@ namespace Handwriting_Identification
 
 			}
 			public string ToString() { //text representation of all the letter data
-				string retStr="";
-				retStr = "Character: ("+letters[0]+") "+letters[1]+" ("+letters[2]+") | ("+numStrokes+" strokes)"+Environment.NewLine;
+				string retStr = "Character: ("+letters[0]+") "+letters[1]+" ("+letters[2]+") | ("+numStrokes+" strokes)"+Environment.NewLine;
 				retStr = retStr + "     Pressure Statistics: " + pressureStats[0] + "(min) " + pressureStats[1] + "(max) " + pressureStats[2] + "(avg) " + pressureStats[3] + "(sum) " + pressureStats[4] + "(stddev)" + Environment.NewLine;
 				retStr = retStr + "     Boundry: ("+boundries[0]+", "+boundries[1]+"), ("+boundries[2]+", "+boundries[3]+")"+Environment.NewLine;
 				retStr = retStr + "     Size: " + size[0] + "x" + size[1] + Environment.NewLine;
@@ -446,7 +443,7 @@ namespace Handwriting_Identification
 					sw.Write(l.grid[i].ToString()+",");
 				}
 				// The row ends with the user number instead of a comma.
-				sw.Write((curUser.ToString()+Environment.NewLine)); //write user from this collection session
+				sw.Write(curUser.ToString()+Environment.NewLine); //write user from this collection session
 
 
 			}
@@ -461,7 +458,7 @@ namespace Handwriting_Identification
 				int spanSize = 25;
 				// This counts the letters left, excluding the trailing space. For "abc" the padded
 				// length is 5, and 5-1-1 = 3 letters.
-				if((fullString.Length)-(curIndex)-1 < 25) {
+				if(fullString.Length - curIndex - 1 < 25) {
 					spanSize = fullString.Length - curIndex - 1;
 				}
 				//init letter sizes to either 25 or less, if less it means that it is the last group of letters in the collection text
