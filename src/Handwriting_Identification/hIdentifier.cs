@@ -345,7 +345,7 @@ namespace Handwriting_Identification
 			}
 		}
 		private void drawGrid(object sender, PaintEventArgs e) { //draws the grid in which the user is writing in to visually separate letters
-			Graphics ing = e.Graphics;
+			Graphics gfx = e.Graphics;
 			
 			// 1000 px / 25 = 40 px per cell. stroke.calcStats hard-codes the same 40, so the panel
 			// width and the 25 must change together.
@@ -356,9 +356,9 @@ namespace Handwriting_Identification
 				// Length-1 leaves out the trailing padding space, so a short last group leaves its
 				// remaining cells blank.
 				if(curIndex+i < fullString.Length-1) {
-					ing.DrawString(fullStringArray[i+curIndex].ToString(),drawFont,Brushes.White,i*segment+2,0);
+					gfx.DrawString(fullStringArray[i+curIndex].ToString(),drawFont,Brushes.White,i*segment+2,0);
 				}
-				ing.DrawLine(Pens.White,(i+1)*segment,0,(i+1)*segment,height);
+				gfx.DrawLine(Pens.White,(i+1)*segment,0,(i+1)*segment,height);
 			}
 			drawFont.Dispose();
 		}
